@@ -14,7 +14,8 @@ namespace Tests
     /// Loads the plug-in through the example's host, with the given settings file.
     public abstract class HostTest : IDisposable
     {
-        protected const string Quick = "[Timing]\nMinSeconds = 1\nMaxSeconds = 1\n";
+        /// Meals take one second, and a fed seagull hunts again at once.
+        protected const string Quick = "[Timing]\nMinSeconds = 1\nMaxSeconds = 1\nCooldownAfterEating = 0\n";
         protected Host Host;
 
         protected void Load(string config)
@@ -30,12 +31,14 @@ namespace Tests
             for (int i = 0; i < Math.Round(seconds * 10); i++) Engine.RunFrame(0.1f);
         }
 
-        /// Spawns the item beside the player, lets the seagull digest it and returns the poop.
-        protected Item Digest(string name)
+        /// The item spawned beside the player, with the player as its last holder.
+        protected Item Spawn(string name) => Host.Spawn(name, new Vector3(1, 0, 1));
+
+        /// Lets the seagull catch and digest what it finds, and returns the newest poop.
+        protected static Item Digest()
         {
-            Host.Spawn(name, new Vector3(1, 0, 1));
             Run(1.5f);
-            return Server.Instance.DynamicObjectsHolder.GetComponentsInChildren<Item>(true).Single(PoopMarker.IsPoop);
+            return Server.Instance.DynamicObjectsHolder.GetComponentsInChildren<Item>(true).Last(PoopMarker.IsPoop);
         }
 
         public void Dispose() => Host?.Dispose();
