@@ -6,8 +6,8 @@ using UnityEngine;
 
 namespace Example
 {
-    /// The host's part: loads the plug-in as the mod loader does (settings from
-    /// BepInEx/config/example.seagulldigestion.cfg under the working folder), then sets up the
+    /// The host's part: loads the plug-in, beside the Fish Effects mod, as the mod loader does
+    /// (settings from BepInEx/config/example.seagulldigestion.cfg under the working folder), then sets up the
     /// game: a server, one player at the origin and one seagull 20 m away.
     public sealed class Host : IDisposable
     {
@@ -19,6 +19,7 @@ namespace Example
         public Host()
         {
             Loader = Root("BepInEx");
+            Loader.AddComponent<FishEffects.Plugin>();
             Loader.AddComponent<Plugin>();
             Root("Server").AddComponent<Server>();
             Server.Instance.gameObject.AddComponent<MoneyManager>();
