@@ -36,5 +36,5 @@ foreach ((string name, Item item) in stolen)
 {
     if (!results.TryGetValue(item, out Item poop)) { Console.WriteLine($"  {name}: not digested"); continue; }
     string what = poop == item ? "the stolen item itself" : $"a fresh {poop.name} in its place";
-    Console.WriteLine($"  {name} -> {poop.GetName()} worth ${poop.TotalWorth} at {poop.transform.position}, {what}");
+    Console.WriteLine($"  {name} -> {poop.GetName()} worth {poop.TotalWorth} at {poop.transform.position}, {what}");
 }
