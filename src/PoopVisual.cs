@@ -21,6 +21,8 @@ namespace SeagullDigestion
         static readonly int RainbowSkinId = Shader.PropertyToID("_Rainbow_Skin");
 
         readonly System.Collections.Generic.List<Renderer> _hidden = new System.Collections.Generic.List<Renderer>();
+        // Materials made for this item; the engine frees none of them with the object.
+        readonly System.Collections.Generic.List<Material> _made = new System.Collections.Generic.List<Material>();
 
         // The mesh the poop model was built with.
         internal Mesh IconMesh { get; private set; }
@@ -48,6 +50,7 @@ namespace SeagullDigestion
 
         void OnDestroy()
         {
+            foreach (Material m in _made) Destroy(m);
             if (!_subscribed || _item == null) return;
             try { _item._bettingMultiplier.OnChange -= OnMultiplierChanged; }
             catch { }
@@ -170,6 +173,7 @@ namespace SeagullDigestion
                 Plugin.Log.LogWarning("No source material on item; fell back to " + (s != null ? s.name : "none"));
             }
             m.name = "SeagullPoopMat";
+            _made.Add(m);
             Paint(m, c);
             return m;
         }
@@ -242,6 +246,7 @@ namespace SeagullDigestion
                 for (int i = 0; i < mats.Length; i++)
                     if (mats[i] != null) Paint(mats[i], c);
                 r.materials = mats;
+                _made.AddRange(mats);
             }
         }
     }
