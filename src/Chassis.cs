@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace SeagullDigestion
 {
-    /// Picks and caches the real item poop is rebuilt from. See SPEC.md - the chassis.
+    /// Picks and caches the real item poop is rebuilt from: the chassis.
     internal static class Chassis
     {
         /// <summary>

@@ -8,7 +8,7 @@ using UnityEngine;
 namespace SeagullDigestion
 {
     /// Counts down each satiated seagull's meal and turns what it swallowed into poop when the
-    /// time is up. Server-only - see SPEC.md section 4.
+    /// time is up. Server-only.
     internal class DigestionRunner : MonoBehaviour
     {
         /// <summary>
@@ -114,7 +114,7 @@ namespace SeagullDigestion
             item.ReleasedByBird();
 
             // Weapons, tools and anything that isn't a creature are swapped for the chassis item
-            // instead of being transformed in place - see SPEC.md section 4.2.
+            // instead of being transformed in place.
             Item result = Chassis.NeedsSwap(item) ? TrySwap(item, worth) : null;
 
             // Everything else, and any swap that failed, is turned into poop where it is.

@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace SeagullDigestion
 {
-    /// What swallowing poop does to a player. See SPEC.md section 6.
+    /// What swallowing poop does to a player.
     internal static class Eating
     {
         // Whether the creature being swallowed right now is poop, and the player's fullness

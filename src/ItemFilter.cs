@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace SeagullDigestion
 {
-    /// Which items the seagull is allowed to digest. See SPEC.md section 3.
+    /// Which items the seagull is allowed to digest.
     /// Items are matched by ID, prefab name or display name against the config list.
     internal static class ItemFilter
     {

@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace SeagullDigestion
 {
-    /// Harmony patches. If any of this stops working after a game update, see SPEC.md section 3.
+    /// Harmony patches.
     internal static class Patches
     {
         // --- Detection: the catch is announced here -------------------------
