@@ -230,11 +230,11 @@ namespace SeagullDigestion
                 Vector3 drop = body + new Vector3(jitter.x, Mathf.Max(0f, Plugin.CfgDropHeight.Value), jitter.y);
 
                 // Refuse a drop that would carry the item implausibly far from the seagull.
-                float mapped = Vector3.Distance(bird.transform.position, drop);
+                float travel = Vector3.Distance(bird.transform.position, drop);
                 // Distance is measured to the bird, not to where the item lay.
-                if (mapped > MaxDropTravel)
+                if (travel > MaxDropTravel)
                 {
-                    Plugin.Log.LogWarning($"Refusing to drop poop {mapped:0} m from the seagull (target resolved to {drop}). " +
+                    Plugin.Log.LogWarning($"Refusing to drop poop {travel:0} m from the seagull (target resolved to {drop}). " +
                                           "Leaving it where the bird ate it.");
                     return null;
                 }

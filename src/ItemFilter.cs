@@ -12,8 +12,8 @@ namespace SeagullDigestion
             string list = Plugin.CfgNeverDigest.Value;
             if (string.IsNullOrWhiteSpace(list)) return false;
 
-            string go = Normalize(PrefabName(item));
-            string getName = Normalize(SafeGetName(item));
+            string prefabName = Normalize(PrefabName(item));
+            string displayName = Normalize(SafeGetName(item));
             // The ID is compared as text, so an entry "12" matches item ID 12.
             string idText = item.ID.ToString();
 
@@ -25,8 +25,8 @@ namespace SeagullDigestion
 
                 if (entry == idText) return true;
                 // Empty names are skipped so they never match.
-                if (go.Length > 0 && entry == go) return true;
-                if (getName.Length > 0 && entry == getName) return true;
+                if (prefabName.Length > 0 && entry == prefabName) return true;
+                if (displayName.Length > 0 && entry == displayName) return true;
             }
             return false;
         }

@@ -53,13 +53,13 @@ namespace SeagullDigestion
             if (!state.Active || !Ready(out MoneyManager mm)) return;
             long want = state.Before + state.Delta;
             // Computed in long, then clamped; e.g. 2,147,483,000 + 1,000 is held at int.MaxValue.
-            int floor = want < 0 ? 0 : want > int.MaxValue ? int.MaxValue : (int)want;
+            int clamped = want < 0 ? 0 : want > int.MaxValue ? int.MaxValue : (int)want;
             // Nothing to correct when the game already landed on the expected value.
-            if (mm._money.Value == floor) return;
+            if (mm._money.Value == clamped) return;
             Plugin.Log.LogWarning($"Balance ${state.Before} {(state.Delta < 0 ? "-" : "+")} ${Math.Abs(state.Delta)} " +
                                   $"= ${want}, outside the money range, and the game does not clamp. " +
-                                  $"Held at ${floor} instead of letting it land on ${mm._money.Value}.");
-            mm._money.Value = floor;
+                                  $"Held at ${clamped} instead of letting it land on ${mm._money.Value}.");
+            mm._money.Value = clamped;
         }
     }
 }
