@@ -47,9 +47,8 @@ namespace SeagullDigestion
         internal static bool IsHoldingPoop(PlayerHolding holding)
         {
             if (!Plugin.CfgDisarmWeapons.Value || holding == null) return false;
-            Item held = holding.HeldItem;
             // The digestion flag is not checked; poop made earlier still blocks input.
-            return PoopMarker.IsPoop(held);
+            return PoopMarker.IsPoop(holding.HeldItem);
         }
     }
 }

@@ -27,7 +27,7 @@ namespace SeagullDigestion
         [HarmonyPriority(Priority.First)]
         [HarmonyPatch(typeof(MoneyManager), nameof(MoneyManager.AddMoney))]
         private static void AddMoney_Pre(int amount, out Pending __state)
-            => __state = Capture((long)amount);
+            => __state = Capture(amount);
 
         [HarmonyPostfix]
         [HarmonyPriority(Priority.Last)]

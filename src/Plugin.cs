@@ -62,13 +62,13 @@ namespace SeagullDigestion
             CfgCooldown = Config.Bind("Timing", "CooldownAfterEating", 30f, new ConfigDescription(
                 "Seconds a seagull refuses to hunt after a meal. 0 disables the cooldown; a huge value means " +
                 "it never steals again.", new AcceptableValueRange<float>(0f, 100000f)));
-            // These bounds match PoopMarker.MinWorth and MaxWorth, the range the worth encoding
-            // clamps to.
+            // These bounds are the range the worth encoding clamps to.
             CfgMinWorth = Config.Bind("Worth", "MinWorth", -60, new ConfigDescription(
-                "Low end of the random sell price. Negative costs you money.", new AcceptableValueRange<int>(-50000, 50000)));
+                "Low end of the random sell price. Negative costs you money.",
+                new AcceptableValueRange<int>(PoopMarker.MinWorth, PoopMarker.MaxWorth)));
             CfgMaxWorth = Config.Bind("Worth", "MaxWorth", 20, new ConfigDescription(
                 "High end of the random sell price. Set both to the same number for a fixed price.",
-                new AcceptableValueRange<int>(-50000, 50000)));
+                new AcceptableValueRange<int>(PoopMarker.MinWorth, PoopMarker.MaxWorth)));
             CfgClampBalance = Config.Bind("Worth", "ClampBalance", true,
                 "Keep the balance between $0 and the $2,147,483,647 limit. Leave this on: a negative balance " +
                 "makes How To Fish - Extended reset you to the limit, and the next sale then overflows to " +

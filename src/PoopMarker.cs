@@ -9,7 +9,7 @@ namespace SeagullDigestion
     static class PoopMarker
     {
         const float Base = 100000f;
-        const float Threshold = -1000f; // betting multipliers are always >= 1, so no real item goes near this
+        internal const float Threshold = -1000f; // betting multipliers are always >= 1, so no real item goes near this
 
         internal const int MinWorth = -50000;
         internal const int MaxWorth = 50000;

@@ -58,8 +58,7 @@ namespace SeagullDigestion
 
         void OnMultiplierChanged(float prev, float next, bool asServer)
         {
-            // Same cutoff as PoopMarker's Threshold.
-            if (next < -1000f) Apply();
+            if (next < PoopMarker.Threshold) Apply();
         }
 
         internal void Apply()
